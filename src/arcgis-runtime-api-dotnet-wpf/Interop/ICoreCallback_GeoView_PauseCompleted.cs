@@ -1,0 +1,7 @@
+namespace RuntimeCoreNet
+{
+    internal interface ICoreCallback_GeoView_PauseCompleted
+    {
+        void PauseCompleted();
+    }
+}

@@ -1,0 +1,4 @@
+namespace RuntimeCoreNet
+{
+    internal delegate void PrivateCoreGeoView_PauseCompleted();
+}
