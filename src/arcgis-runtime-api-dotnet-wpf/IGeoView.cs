@@ -1,0 +1,6 @@
+namespace Esri.ArcGISRuntime.UI.Controls
+{
+internal interface IGeoView
+{
+}
+}
