@@ -76,7 +76,10 @@ public class GeoView : Grid, IGeoViewInteraction
         }
     }
 
-    private Point ViewCenter => new Point(ActualWidth / 2, ActualHeight / 2);
+    private Point ViewCenter
+    {
+        get { return new Point(ActualWidth / 2, ActualHeight / 2); }
+    }
 
 #endregion Properties
 
@@ -170,7 +173,10 @@ public class GeoView : Grid, IGeoViewInteraction
         return startTracking;
     }
 
-    bool IGeoViewInteraction.OnGeoViewKeyUp(string keyName) => Array.IndexOf(s_navigationKeys, keyName) >= 0;
+    bool IGeoViewInteraction.OnGeoViewKeyUp(string keyName)
+    {
+        return Array.IndexOf(s_navigationKeys, keyName) >= 0;
+    }
 
     bool IGeoViewInteraction.OnGeoViewTapped(Point screenLocation, DeviceIndependentPointingDevice device)
     {
@@ -184,7 +190,10 @@ public class GeoView : Grid, IGeoViewInteraction
         return true;
     }
 
-    bool IGeoViewInteraction.OnGeoViewPointerDown() => false;
+    bool IGeoViewInteraction.OnGeoViewPointerDown()
+    {
+        return false;
+    }
 
     void IGeoViewInteraction.OnGeoViewManipulationComplete(Point screenLocation, DeviceIndependentPointingDevice device)
     {
@@ -198,13 +207,25 @@ public class GeoView : Grid, IGeoViewInteraction
     {
     }
 
-    bool IGeoViewInteraction.OnGeoViewHoldEnded(Point screenLocation, DeviceIndependentPointingDevice device) => false;
+    bool IGeoViewInteraction.OnGeoViewHoldEnded(Point screenLocation, DeviceIndependentPointingDevice device)
+    {
+        return false;
+    }
 
-    bool IGeoViewInteraction.OnGeoViewDoubleTapSlideStart(Point screenLocation) => false;
+    bool IGeoViewInteraction.OnGeoViewDoubleTapSlideStart(Point screenLocation)
+    {
+        return false;
+    }
 
-    bool IGeoViewInteraction.OnGeoViewDoubleTapSlideDrag(Point screenLocation, double translateX, double translateY) => false;
+    bool IGeoViewInteraction.OnGeoViewDoubleTapSlideDrag(Point screenLocation, double translateX, double translateY)
+    {
+        return false;
+    }
 
-    bool IGeoViewInteraction.OnGeoViewDoubleTapSlideEnd(Point screenLocation, double translateX, double translateY) => false;
+    bool IGeoViewInteraction.OnGeoViewDoubleTapSlideEnd(Point screenLocation, double translateX, double translateY)
+    {
+        return false;
+    }
 
 #endregion Methods
 }

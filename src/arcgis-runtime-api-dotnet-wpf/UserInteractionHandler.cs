@@ -60,28 +60,60 @@ internal abstract class UserInteractionHandler<T> where T : IGeoViewInteraction
     {
     }
 
-    internal bool OnPointerDown() => Element.OnGeoViewPointerDown();
+    internal bool OnPointerDown()
+    {
+        return Element.OnGeoViewPointerDown();
+    }
 
     internal bool OnManipulationDelta(Point origin, Point screenLocation, double translateX, double translateY, double scale, double rotation, bool isFlick, DeviceIndependentPointingDevice device)
-        => Element.OnGeoViewManipulationDelta(origin, screenLocation, translateX, translateY, scale, rotation, isFlick, device);
+    {
+        return Element.OnGeoViewManipulationDelta(origin, screenLocation, translateX, translateY, scale, rotation, isFlick, device);
+    }
 
-    internal void OnInteractionCompleted(Point screenLocation, DeviceIndependentPointingDevice device) => Element.OnGeoViewManipulationComplete(screenLocation, device);
+    internal void OnInteractionCompleted(Point screenLocation, DeviceIndependentPointingDevice device)
+    {
+        Element.OnGeoViewManipulationComplete(screenLocation, device);
+    }
 
-    internal bool OnTapped(Point screenLocation, DeviceIndependentPointingDevice device) => Element.OnGeoViewTapped(screenLocation, device);
+    internal bool OnTapped(Point screenLocation, DeviceIndependentPointingDevice device)
+    {
+        return Element.OnGeoViewTapped(screenLocation, device);
+    }
 
-    internal bool OnDoubleTapped(Point screenLocation, DeviceIndependentPointingDevice device) => Element.OnGeoViewDoubleTapped(screenLocation, device);
+    internal bool OnDoubleTapped(Point screenLocation, DeviceIndependentPointingDevice device)
+    {
+        return Element.OnGeoViewDoubleTapped(screenLocation, device);
+    }
 
-    internal bool OnTwoFingerTap(Point screenLocation) => Element.OnGeoViewTwoFingerTap(screenLocation);
+    internal bool OnTwoFingerTap(Point screenLocation)
+    {
+        return Element.OnGeoViewTwoFingerTap(screenLocation);
+    }
 
-    internal bool OnHoldBegin(Point screenLocation, DeviceIndependentPointingDevice device) => Element.OnGeoViewHolding(screenLocation, device);
+    internal bool OnHoldBegin(Point screenLocation, DeviceIndependentPointingDevice device)
+    {
+        return Element.OnGeoViewHolding(screenLocation, device);
+    }
 
-    internal bool OnHoldEnd(Point screenLocation, DeviceIndependentPointingDevice device) => Element.OnGeoViewHoldEnded(screenLocation, device);
+    internal bool OnHoldEnd(Point screenLocation, DeviceIndependentPointingDevice device)
+    {
+        return Element.OnGeoViewHoldEnded(screenLocation, device);
+    }
 
-    internal bool OnPointerWheel(Point screenLocation, double rollAmount, DeviceIndependentPointingDevice device) => Element.OnGeoViewPointerWheel(screenLocation, rollAmount, device);
+    internal bool OnPointerWheel(Point screenLocation, double rollAmount, DeviceIndependentPointingDevice device)
+    {
+        return Element.OnGeoViewPointerWheel(screenLocation, rollAmount, device);
+    }
 
-    internal void OnMouseMove(Point screenLocation, DeviceIndependentPointingDevice device) => Element.OnGeoViewMouseMove(screenLocation, device);
+    internal void OnMouseMove(Point screenLocation, DeviceIndependentPointingDevice device)
+    {
+        Element.OnGeoViewMouseMove(screenLocation, device);
+    }
 
-    internal void OnMouseLeave(Point screenLocation, DeviceIndependentPointingDevice device) => Element.OnGeoViewMouseLeave(screenLocation, device);
+    internal void OnMouseLeave(Point screenLocation, DeviceIndependentPointingDevice device)
+    {
+        Element.OnGeoViewMouseLeave(screenLocation, device);
+    }
 
     internal bool OnKeyUp(string keyName)
     {
@@ -118,7 +150,7 @@ internal abstract class UserInteractionHandler<T> where T : IGeoViewInteraction
 
         bool startTracking;
         bool handled = ReportKeyDown(keyName, isRepeat, keyPress, out startTracking);
-        if (startTracking && !keyPress.IsTracked)
+        if (startTracking)
         {
             keyPress.IsTracked = true;
             TrackKey(keyName, keyPress);
