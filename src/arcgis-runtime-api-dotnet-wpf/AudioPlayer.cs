@@ -75,12 +75,13 @@ internal sealed class AudioPlayer : BaseAudioPlayer
         {
             if (s is MediaPlayer mediaPlayer)
             {
-                mediaPlayer.MediaFailed -= onMediaFailed;
-                mediaPlayer.MediaOpened -= onMediaReady;
-                mediaPlayer.BufferingStarted -= onMediaReady;
-
+                // Buffering can start before the duration is known: keep waiting for it then
                 if (mediaPlayer.NaturalDuration.HasTimeSpan && mediaPlayer.NaturalDuration.TimeSpan.TotalSeconds > 0)
                 {
+                    mediaPlayer.MediaFailed -= onMediaFailed;
+                    mediaPlayer.MediaOpened -= onMediaReady;
+                    mediaPlayer.BufferingStarted -= onMediaReady;
+
                     _timer.Tick += OnTimerTick;
 
                     _totalDuration = mediaPlayer.NaturalDuration.TimeSpan.TotalSeconds;
