@@ -146,7 +146,7 @@ public class GeoView : Grid, IGeoViewInteraction
     bool IGeoViewInteraction.OnGeoViewKeyDown(string keyName, bool isRepeat, TimeSpan totalDuration, TimeSpan timeSinceLastRepeat, out bool startTracking)
     {
         startTracking = Array.IndexOf(s_navigationKeys, keyName) >= 0;
-        double seconds = Math.Max(timeSinceLastRepeat.TotalSeconds, 0.1); // A first press steps as far as a tenth of a second held
+        double seconds = isRepeat ? timeSinceLastRepeat.TotalSeconds : 0.1; // A first press steps as far as a tenth of a second held
         double pan = KeyPanSpeed * seconds;
         switch (keyName)
         {
