@@ -284,7 +284,7 @@ namespace Esri.ArcGISRuntime.UI
       if (_isActiveMouseButtonDown)
       {
         var newPosition = e.GetPosition(this.Element);
-        if (IsWithinFuzzyTapThreshold(_originPosition.X - newPosition.X, _originPosition.Y - newPosition.Y, DateTime.Now - _leftMouseButtonDownTime))
+        if (IsBeyondFuzzyTapThreshold(_originPosition.X - newPosition.X, _originPosition.Y - newPosition.Y, DateTime.Now - _leftMouseButtonDownTime))
           _isTapInProgress = false;
 
         if (!_isTapInProgress)
@@ -316,7 +316,7 @@ namespace Esri.ArcGISRuntime.UI
       this.OnMouseLeave(e.GetPosition(this.Element), new DeviceIndependentPointingDevice(e.Device, e.StylusDevice));
     }
 
-    private static bool IsWithinFuzzyTapThreshold(double dx, double dy, TimeSpan time)
+    private static bool IsBeyondFuzzyTapThreshold(double dx, double dy, TimeSpan time)
     {
       double distanceSquared = Math.Pow(dx, 2) + Math.Pow(dy, 2);
       const int MinRadiusDeadZone = 3 * 3;
