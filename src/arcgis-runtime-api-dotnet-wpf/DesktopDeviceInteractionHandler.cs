@@ -454,7 +454,7 @@ namespace Esri.ArcGISRuntime.UI
     {
       CancelFlick();
 
-      e.Handled = this.OnPointerWheel(e.GetPosition(this.Element), (e.Delta * 1.0) / 120.0, new DeviceIndependentPointingDevice(e.Device, e.StylusDevice));
+      e.Handled = this.OnPointerWheel(e.GetPosition(this.Element), (double)e.Delta / Mouse.MouseWheelDeltaForOneLine, new DeviceIndependentPointingDevice(e.Device, e.StylusDevice));
       _eventElement?.Focus();
     }
   }
